@@ -116,9 +116,8 @@ namespace FreightPrices
             cost += rowCost;
             break;
           case DebtorCarrierPriceRow.ChargeTypes.PerKilogram:
-            // Weight per quantity is summed without multiplying by Quantity.
-            var weightSum = freightLines.Sum(p => p.WeightPerQty);
-            rowCost = freightLines.Sum(p => p.WeightPerQty) * rule.Price;
+            var weightSum = freightLines.Sum(p => p.WeightPerQty * p.Quantity);
+            rowCost = freightLines.Sum(p => p.WeightPerQty * p.Quantity) * rule.Price;
             log.Add(string.Format("Adding PerKilogram charge. Total {0:#0.00}. SumKilogram {1}", rowCost, weightSum));
             cost += rowCost;
             break;

@@ -110,6 +110,17 @@ namespace FreightPricesTests
     }
 
     [Fact]
+    public void PerKilogram_ChargesEachLinesWeightTimesItsQuantity()
+    {
+      rule("D1", "GLS", DebtorCarrierPriceRow.ChargeTypes.PerKilogram, 0.20m);
+      var lines = new List<DocumentLine> { freight(4, 4, 9.5m), freight(4, 4, 7.25m), freight(5, 2, 0.5m) };
+      List<string> log;
+
+      Assert.Equal(13.60m, DebtorCarrierPrices.CalcFreightEkstraCharge("D1", "GLS", lines, out log));
+      Assert.Equal("Adding PerKilogram charge. Total 13.60. SumKilogram 68.00", log[1]);
+    }
+
+    [Fact]
     public void NaRule_Throws()
     {
       rule("D1", "GLS", DebtorCarrierPriceRow.ChargeTypes.Na, 1);
