@@ -82,7 +82,7 @@ namespace FreightPricesTests
     [InlineData("D2", "GLS", 99)]
     [InlineData("D1", "DHL", 5)]
     [InlineData("D2", "DHL", 0)]
-    public void CalcFreightEkstraCharge_FallsBackToTheCarriersRules(string debtorNo, string carrier, decimal expected)
+    public void CalcFreightEkstraCharge_FallsBackToCarrierOrDebtorWideRulesElseZero(string debtorNo, string carrier, decimal expected)
     {
       seedRules();
       List<string> log;
