@@ -117,7 +117,7 @@ namespace FreightPrices
             break;
           case DebtorCarrierPriceRow.ChargeTypes.PerKilogram:
             var weightSum = freightLines.Sum(p => p.WeightPerQty * p.Quantity);
-            rowCost = freightLines.Sum(p => p.WeightPerQty * p.Quantity) * rule.Price;
+            rowCost = weightSum * rule.Price;
             log.Add(string.Format("Adding PerKilogram charge. Total {0:#0.00}. SumKilogram {1}", rowCost, weightSum));
             cost += rowCost;
             break;
