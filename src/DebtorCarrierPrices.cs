@@ -67,7 +67,7 @@ namespace FreightPrices
             var tyresAndRims = new[] { 1, 2, 3, 4 };
             var hasTyresOrRims = freightLines.Any(p => tyresAndRims.Contains(p.StatisticsGroup));
             var anyAccessories = freightLines.Any(p => p.StatisticsGroup == 5);
-            var accSum = freightLines.Where(p=>p.StatisticsGroup==8).Sum(p=>p.Quantity);
+            var mountCount = freightLines.Where(p=>p.StatisticsGroup==8).Sum(p=>p.Quantity);
             decimal tmp;
             // An order with group 5 lines but no group 1–4 lines gets a flat charge of 1, not the
             // rule price.
@@ -81,11 +81,11 @@ namespace FreightPrices
 
             // Group 8 quantities are subtracted from the group 1–4 count. Example: 4 tyres and 4
             // group 8 lines give 0 items; more group 8 than tyres gives a negative charge.
-            var itemSum = freightLines.Where(p => tyresAndRims.Contains(p.StatisticsGroup)).Sum(p=>p.Quantity) - accSum;
+            var itemSum = freightLines.Where(p => tyresAndRims.Contains(p.StatisticsGroup)).Sum(p=>p.Quantity) - mountCount;
             
             tmp = itemSum * rule.Price;
             // The logged "Mountcount" is the group 8 quantity subtracted above.
-            log.Add(string.Format("Adding PerItem charge. Total {0:#0.00}. Itemcount {1:#0.##}, Mountcount: {2:#0.##}", tmp, itemSum, accSum));
+            log.Add(string.Format("Adding PerItem charge. Total {0:#0.00}. Itemcount {1:#0.##}, Mountcount: {2:#0.##}", tmp, itemSum, mountCount));
             cost += tmp;
             break;
           case DebtorCarrierPriceRow.ChargeTypes.PerShipment:
