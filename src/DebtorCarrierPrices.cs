@@ -96,23 +96,23 @@ namespace FreightPrices
             var rimStatGroups = new[] { 1, 2 };
             // This counts lines for the log, but the charge uses quantities. Two lines of 4 rims
             // log 2 and charge 8 × price.
-            var sum = freightLines.Count(p => rimStatGroups.Contains(p.StatisticsGroup));
+            var lineCount = freightLines.Count(p => rimStatGroups.Contains(p.StatisticsGroup));
             var rimCost = freightLines.Where(p => rimStatGroups.Contains(p.StatisticsGroup)).Sum(p => p.Quantity) * rule.Price;
-            log.Add(string.Format("Adding PerRim charge. Total {0:#0.00}. Rimcount {1}", rimCost, sum));
+            log.Add(string.Format("Adding PerRim charge. Total {0:#0.00}. Rimcount {1}", rimCost, lineCount));
             cost += rimCost;
             break;
           case DebtorCarrierPriceRow.ChargeTypes.PerTyre:
             // As with rims, the logged TyreCount is a line count while the charge uses summed
             // quantity.
-            sum = freightLines.Count(p => p.StatisticsGroup == 4);
+            lineCount = freightLines.Count(p => p.StatisticsGroup == 4);
             var rowCost = freightLines.Where(p => p.StatisticsGroup == 4).Sum(p => p.Quantity) * rule.Price;
-            log.Add(string.Format("Adding PerTyre charge. Total {0:#0.00}. TyreCount {1}", rowCost, sum));
+            log.Add(string.Format("Adding PerTyre charge. Total {0:#0.00}. TyreCount {1}", rowCost, lineCount));
             cost += rowCost;
             break;
           case DebtorCarrierPriceRow.ChargeTypes.PerAccessory:
-            sum = freightLines.Count(p => p.StatisticsGroup == 5);
+            lineCount = freightLines.Count(p => p.StatisticsGroup == 5);
             rowCost = freightLines.Where(p => p.StatisticsGroup == 5).Sum(p => p.Quantity) * rule.Price;
-            log.Add(string.Format("Adding PerAccessory charge. Total {0:#0.00}. Accessorycount {1}", rowCost, sum));
+            log.Add(string.Format("Adding PerAccessory charge. Total {0:#0.00}. Accessorycount {1}", rowCost, lineCount));
             cost += rowCost;
             break;
           case DebtorCarrierPriceRow.ChargeTypes.PerKilogram:
