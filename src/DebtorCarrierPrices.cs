@@ -68,14 +68,14 @@ namespace FreightPrices
             var hasTyresOrRims = freightLines.Any(p => tyresAndRims.Contains(p.StatisticsGroup));
             var anyAccessories = freightLines.Any(p => p.StatisticsGroup == 5);
             var mountCount = freightLines.Where(p=>p.StatisticsGroup==8).Sum(p=>p.Quantity);
-            decimal tmp;
+            decimal itemCost;
             // An order with group 5 lines but no group 1–4 lines gets a flat charge of 1, not the
             // rule price.
             if (anyAccessories && !hasTyresOrRims)
             {
-              tmp = 1;
-              log.Add(string.Format("Adding PerItem charge (accessory-order). Total {0:#0.00}. Itemcount n/a", tmp));
-              cost += tmp;
+              itemCost = 1;
+              log.Add(string.Format("Adding PerItem charge (accessory-order). Total {0:#0.00}. Itemcount n/a", itemCost));
+              cost += itemCost;
               break;
             }
 
@@ -83,10 +83,10 @@ namespace FreightPrices
             // group 8 lines give 0 items; more group 8 than tyres gives a negative charge.
             var itemSum = freightLines.Where(p => tyresAndRims.Contains(p.StatisticsGroup)).Sum(p=>p.Quantity) - mountCount;
             
-            tmp = itemSum * rule.Price;
+            itemCost = itemSum * rule.Price;
             // The logged "Mountcount" is the group 8 quantity subtracted above.
-            log.Add(string.Format("Adding PerItem charge. Total {0:#0.00}. Itemcount {1:#0.##}, Mountcount: {2:#0.##}", tmp, itemSum, mountCount));
-            cost += tmp;
+            log.Add(string.Format("Adding PerItem charge. Total {0:#0.00}. Itemcount {1:#0.##}, Mountcount: {2:#0.##}", itemCost, itemSum, mountCount));
+            cost += itemCost;
             break;
           case DebtorCarrierPriceRow.ChargeTypes.PerShipment:
             log.Add(string.Format("Adding PerShipment charge. Total {0:#0.00}", rule.Price));
